@@ -45,8 +45,8 @@ namespace vki_update
 			string dir_exe = Application.StartupPath + "\\";
 			try 
 			{
-				WebClient wcDownload = new WebClient();
-				wcDownload.DownloadFile(config_server + link_file, dir_exe + tmp_file);
+				using(WebClient wcDownload = new WebClient())
+					wcDownload.DownloadFile(config_server + link_file, dir_exe + tmp_file);
 
 				if(File.Exists(dir_exe + bak_file))
 					File.Delete(dir_exe + bak_file);
@@ -54,7 +54,16 @@ namespace vki_update
 				if(File.Exists(dir_exe + exe_file))
 					File.Move(dir_exe + exe_file, dir_exe + bak_file);
 
-				File.Move(dir_exe + tmp_file, dir_exe + exe_file);
+				try
+				{
+					File.Move(dir_exe + tmp_file, dir_exe + exe_file);
+				}
+				catch
+				{
+					if(File.Exists(dir_exe + bak_file))
+						File.Move(dir_exe + bak_file, dir_exe + exe_file);
+					throw;
+				}
 			}
 			catch(Exception ex) 
 			{
@@ -87,7 +96,8 @@ namespace vki_update
             }
             catch(System.Exception ex) 
 			{
-                if (ex.GetType().ToString() != "System.ComponentModel.Win32Exception") 
+                // 1155: no program is associated with the address
+                if (ex.GetType().ToString() != "System.ComponentModel.Win32Exception" || ((Win32Exception)ex).NativeErrorCode == 1155) 
 				{
                     try 
 					{
@@ -97,7 +107,7 @@ namespace vki_update
                     } 
 					catch (System.Exception)
                     {
-						MessageBox.Show("Запустить обозреватель, к сожалению, не удалось." + "\n\n" + "Откройте страницу ручным способом:" + "\n" + config_server, "ОШИБКА");
+						MessageBox.Show("Запустить обозреватель, к сожалению, не удалось." + "\n\n" + "Откройте страницу ручным способом:" + "\n" + sUrl, "ОШИБКА");
                     }
                 }
             }
