@@ -37,10 +37,10 @@ namespace vki_update
 
         private void FormUpdate_Load(object sender, System.EventArgs e)
         {
-			upload_program();
+			update_program();
 		}
 
-		private void upload_program()
+		private void update_program()
 		{
 			string dir_exe = Application.StartupPath + "\\";
 			try 
