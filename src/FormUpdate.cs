@@ -75,7 +75,7 @@ namespace vki_update
 
 			try 
 			{
-				Process myProcess = Process.Start(dir_exe + exe_file);
+				Process.Start(dir_exe + exe_file);
 			}
 			catch(Exception ex) 
 			{
@@ -103,7 +103,6 @@ namespace vki_update
 					{
                         ProcessStartInfo info = new ProcessStartInfo("IExplore.exe", sUrl);
                         Process.Start(info);
-                        info = null;
                     } 
 					catch (System.Exception)
                     {
